@@ -38,10 +38,9 @@ namespace Sage.Data.Pervasive
 
             ArrayList fields = new ArrayList();
             metaTable.GetAllFields(fields);
-            int el = fields.Count;
-            for (int ei = 0; ei < el; ei++)
+            for (int i = 0; i < fields.Count; i++)
             {
-                IDataField field = fields[ei] as IDataField;
+                IDataField field = fields[i] as IDataField;
                 schemaTable.Columns[field.ColumnName].AllowDBNull = field.AllowDBNull;
                 if (field.DataType == typeof(string))
                     schemaTable.Columns[field.ColumnName].MaxLength = field.FieldLength;
